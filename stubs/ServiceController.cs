@@ -1,0 +1,119 @@
+// Stand-in for the Windows service control manager, which Mono on Linux lacks: it acts on the
+// services of the table in ServiceTable.cs. It is not part of the program; on Windows the project
+// uses the real System.ServiceProcess instead. Changes take effect at once, with no pending states.
+using System;
+using System.ComponentModel;
+using System.Threading;
+
+namespace System.ServiceProcess
+{
+  public enum ServiceControllerStatus
+  {
+    Stopped = 1,
+    StartPending = 2,
+    StopPending = 3,
+    Running = 4,
+    ContinuePending = 5,
+    PausePending = 6,
+    Paused = 7
+  }
+
+  public class ServiceController
+  {
+    private string servicename;
+
+    public ServiceController()
+    {
+    }
+
+    public string ServiceName
+    {
+      get { return this.servicename; }
+      set { this.servicename = value; }
+    }
+
+    public ServiceControllerStatus Status
+    {
+      get { return (ServiceControllerStatus)Enum.Parse(typeof(ServiceControllerStatus), this.Row()[ServiceTable.STATUS]); }
+    }
+
+    public bool CanPauseAndContinue
+    {
+      get { return this.Row()[ServiceTable.PAUSABLE] == "yes"; }
+    }
+
+    public void Start()
+    {
+      if (this.Row()[ServiceTable.STARTMODE] == "Disabled")
+      {
+        throw new InvalidOperationException("Cannot start service " + this.servicename + ".",
+          new Win32Exception(1058, "The service is disabled: its start mode does not allow it to be started."));
+      }
+      this.Change("start", ServiceControllerStatus.Stopped, ServiceControllerStatus.Running);
+    }
+
+    public void Stop()
+    {
+      if (this.Status == ServiceControllerStatus.Paused)
+      { this.Change("stop", ServiceControllerStatus.Paused, ServiceControllerStatus.Stopped); }
+      else
+      { this.Change("stop", ServiceControllerStatus.Running, ServiceControllerStatus.Stopped); }
+    }
+
+    public void Pause()
+    {
+      this.Change("pause", ServiceControllerStatus.Running, ServiceControllerStatus.Paused);
+    }
+
+    public void Continue()
+    {
+      this.Change("continue", ServiceControllerStatus.Paused, ServiceControllerStatus.Running);
+    }
+
+    public void WaitForStatus(ServiceControllerStatus desiredStatus)
+    {
+      while (this.Status != desiredStatus)
+      {
+        Thread.Sleep(250);
+      }
+    }
+
+    public void Refresh()
+    {
+      // Nothing is kept between reads: every member reads the table afresh.
+    }
+
+    public static ServiceController[] GetServices()
+    {
+      System.Collections.Generic.List<ServiceController> services = new System.Collections.Generic.List<ServiceController>();
+      foreach (string[] row in ServiceTable.Read())
+      {
+        ServiceController sc = new ServiceController();
+        sc.ServiceName = row[ServiceTable.NAME];
+        services.Add(sc);
+      }
+      return services.ToArray();
+    }
+
+    private string[] Row()
+    {
+      string[] row = ServiceTable.Find(this.servicename);
+      if (row == null)
+      {
+        throw new InvalidOperationException("Service " + this.servicename + " was not found on this computer.");
+      }
+      return row;
+    }
+
+    // Pause and continue also need a service that accepts them.
+    private void Change(string action, ServiceControllerStatus from, ServiceControllerStatus to)
+    {
+      bool pausing = (action == "pause" || action == "continue");
+      if (this.Status != from || (pausing && !this.CanPauseAndContinue))
+      {
+        throw new InvalidOperationException("Cannot " + action + " service " + this.servicename + " while it is " + this.Status + ".");
+      }
+      ServiceTable.Set(this.servicename, ServiceTable.STATUS, to.ToString());
+    }
+  }
+}
