@@ -46,6 +46,7 @@ namespace SQL2005_Service_Manager
     private int ErrorCount;
     private bool RefreshingServices;
     private bool ChangingInstance;
+    private bool SettingAutoStart;
     private bool OkToClose;
 
     private System.ComponentModel.IContainer components;
@@ -563,9 +564,11 @@ namespace SQL2005_Service_Manager
               break;
             }
             UpdateButtons(scs);
-            // Setting Checked from code raises CheckedChanged. That handler writes the start mode
-            // back through WMI unless StartingUp or ChangingInstance is set.
+            // Setting Checked from code raises CheckedChanged. SettingAutoStart marks the change
+            // as the code's own, so that handler writes nothing back through WMI.
+            this.SettingAutoStart = true;
             this.chkAutoStart.Checked = ServiceStartupIsAutomatic(this.currentservice);
+            this.SettingAutoStart = false;
           }
           catch
           {
@@ -610,8 +613,10 @@ namespace SQL2005_Service_Manager
         ServiceControllerStatus state = SC.Status;
         string svc = this.sl.ServiceToDisplay(this.currentservice);
         // This produces tooltip text such as "Running - \\HOST - SQL Server". NotifyIcon.Text
-        // rejects strings longer than 63 characters with an ArgumentException.
+        // rejects strings longer than 63 characters with an ArgumentException, so it is cut there.
         string notifymessage = SC.Status+" - \\\\"+this.currentinstance+" - "+svc;
+        if (notifymessage.Length > 63)
+        { notifymessage = notifymessage.Substring(0, 63); }
         this.currentServiceToolStripMenuItem.Enabled = true;
         SetContextMenuText(this.currentservice);
         // The icon set is chosen by service display name, and the icon within that set by its
@@ -842,15 +847,15 @@ namespace SQL2005_Service_Manager
       // RefreshingServices makes both SelectedIndexChanged handlers ignore the selection changes
       // caused by rebinding.
       this.RefreshingServices = true;
-      // The indices are captured before repopulating, because PopulateComboBoxes moves the
-      // selection back to the defaults. They are restored afterwards. An index of -1, meaning the
-      // name was not found, clears the selection.
-      int i = this.cmbInstance.FindStringExact(this.currentinstance);
-      int j = this.cmbService.FindStringExact(this.sl.ServiceToDisplay(this.currentservice));
+      // The current instance and service are kept by name before repopulating, because
+      // PopulateComboBoxes moves the selection back to the defaults. Their indices are then found
+      // in the refreshed lists.
+      string instance = this.currentinstance;
+      string service = this.sl.ServiceToDisplay(this.currentservice);
       PopulateComboBoxes();
       this.RefreshingServices = false;
-      this.cmbInstance.SelectedIndex = i;
-      this.cmbService.SelectedIndex = j;
+      this.cmbInstance.SelectedIndex = this.cmbInstance.FindStringExact(instance);
+      this.cmbService.SelectedIndex = this.cmbService.FindStringExact(service);
       ServiceStatusTimer.Enabled = true;
       System.Windows.Forms.Application.DoEvents();
     }
@@ -1033,8 +1038,7 @@ namespace SQL2005_Service_Manager
     private void analysisServicesToolStripMenuItem_Click(object sender, System.EventArgs e)
     {
       analysisServicesToolStripMenuItem.Checked = true;
-      // The menu text is matched exactly against the display names in the service combo. A name
-      // that is not found gives -1, which clears the selection.
+      // The menu text is matched exactly against the display names in the service combo.
       this.cmbService.SelectedIndex = this.cmbService.FindStringExact(this.analysisServicesToolStripMenuItem.Text);
     }
 
@@ -1082,9 +1086,9 @@ namespace SQL2005_Service_Manager
 
     private void chkAutoStart_CheckedChanged(object sender, System.EventArgs e)
     {
-      // StartingUp and ChangingInstance mark changes made by code rather than by the user. Only
-      // user clicks reach SetServiceStartupType.
-      if (!(this.StartingUp || this.ChangingInstance))
+      // StartingUp, ChangingInstance and SettingAutoStart mark changes made by code rather than
+      // by the user. Only user clicks reach SetServiceStartupType.
+      if (!(this.StartingUp || this.ChangingInstance || this.SettingAutoStart))
       {
         if (this.chkAutoStart.CheckState == CheckState.Checked)
         {
@@ -1325,7 +1329,7 @@ namespace SQL2005_Service_Manager
       this.analysisServicesToolStripMenuItem.Text = "Analysis Services";
       this.analysisServicesToolStripMenuItem.Click += new System.EventHandler(this.analysisServicesToolStripMenuItem_Click);
       this.fullTextSearchToolStripMenuItem.Index = 1;
-      this.fullTextSearchToolStripMenuItem.Text = "FullText Search";
+      this.fullTextSearchToolStripMenuItem.Text = "Full Text Search";
       this.fullTextSearchToolStripMenuItem.Click += new System.EventHandler(this.fullTextSearchToolStripMenuItem_Click);
       this.mSDTCToolStripMenuItem.Index = 2;
       this.mSDTCToolStripMenuItem.Text = "Distributed Transaction Coordinator";
