@@ -34,7 +34,7 @@ namespace System.ServiceProcess
 
     public ServiceControllerStatus Status
     {
-      get { return (ServiceControllerStatus)Enum.Parse(typeof(ServiceControllerStatus), this.Row()[ServiceTable.STATUS]); }
+      get { return StatusOf(this.Row()); }
     }
 
     public bool CanPauseAndContinue
@@ -49,25 +49,22 @@ namespace System.ServiceProcess
         throw new InvalidOperationException("Cannot start service " + this.servicename + ".",
           new Win32Exception(1058, "The service is disabled: its start mode does not allow it to be started."));
       }
-      this.Change("start", ServiceControllerStatus.Stopped, ServiceControllerStatus.Running);
+      this.Change("start", false, ServiceControllerStatus.Running, ServiceControllerStatus.Stopped);
     }
 
     public void Stop()
     {
-      if (this.Status == ServiceControllerStatus.Paused)
-      { this.Change("stop", ServiceControllerStatus.Paused, ServiceControllerStatus.Stopped); }
-      else
-      { this.Change("stop", ServiceControllerStatus.Running, ServiceControllerStatus.Stopped); }
+      this.Change("stop", false, ServiceControllerStatus.Stopped, ServiceControllerStatus.Running, ServiceControllerStatus.Paused);
     }
 
     public void Pause()
     {
-      this.Change("pause", ServiceControllerStatus.Running, ServiceControllerStatus.Paused);
+      this.Change("pause", true, ServiceControllerStatus.Paused, ServiceControllerStatus.Running);
     }
 
     public void Continue()
     {
-      this.Change("continue", ServiceControllerStatus.Paused, ServiceControllerStatus.Running);
+      this.Change("continue", true, ServiceControllerStatus.Running, ServiceControllerStatus.Paused);
     }
 
     public void WaitForStatus(ServiceControllerStatus desiredStatus)
@@ -105,13 +102,20 @@ namespace System.ServiceProcess
       return row;
     }
 
-    // Pause and continue also need a service that accepts them.
-    private void Change(string action, ServiceControllerStatus from, ServiceControllerStatus to)
+    private static ServiceControllerStatus StatusOf(string[] row)
     {
-      bool pausing = (action == "pause" || action == "continue");
-      if (this.Status != from || (pausing && !this.CanPauseAndContinue))
+      return (ServiceControllerStatus)Enum.Parse(typeof(ServiceControllerStatus), row[ServiceTable.STATUS]);
+    }
+
+    // Moves the service to the new state from one of the states that allow it; pause and continue
+    // also need a service that accepts them.
+    private void Change(string action, bool pausing, ServiceControllerStatus to, params ServiceControllerStatus[] from)
+    {
+      string[] row = this.Row();
+      ServiceControllerStatus status = StatusOf(row);
+      if (Array.IndexOf(from, status) < 0 || (pausing && row[ServiceTable.PAUSABLE] != "yes"))
       {
-        throw new InvalidOperationException("Cannot " + action + " service " + this.servicename + " while it is " + this.Status + ".");
+        throw new InvalidOperationException("Cannot " + action + " service " + this.servicename + " while it is " + status + ".");
       }
       ServiceTable.Set(this.servicename, ServiceTable.STATUS, to.ToString());
     }
