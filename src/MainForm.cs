@@ -21,6 +21,8 @@ namespace SQL2005_Service_Manager
     private SQLServiceList sl = new SQLServiceList();
     string defaultinstance = System.Environment.MachineName;
     private int polling = 30;
+    // A start waits at most this many seconds for the service to run.
+    private int starttimeout = 60;
 
     /// <summary>
     /// This is compared with the service display names through FindStringExact, not with the
@@ -128,13 +130,9 @@ namespace SQL2005_Service_Manager
     {
       this.ServiceStatusWorker.WorkerReportsProgress = false;
       this.ServiceStatusWorker.WorkerSupportsCancellation = false;
-      this.ServiceStatusWorker.DoWork +=new DoWorkEventHandler(ServiceStatusWorker_DoWork);
-      this.ServiceStatusWorker.RunWorkerCompleted += new RunWorkerCompletedEventHandler(ServiceStatusWorker_RunWorkerCompleted);
 
       this.ServiceActionWorker.WorkerReportsProgress = false;
       this.ServiceActionWorker.WorkerSupportsCancellation = false;
-      this.ServiceActionWorker.DoWork +=new DoWorkEventHandler(ServiceActionWorker_DoWork);
-      this.ServiceActionWorker.RunWorkerCompleted += new RunWorkerCompletedEventHandler(ServiceActionWorker_RunWorkerCompleted);
 
     }
     
@@ -172,9 +170,8 @@ namespace SQL2005_Service_Manager
     {
       this.ServiceActionProgressBar.Enabled = false;
       ServiceActionProgressBar.Visible = false;
-      // ErrorCount is reset to 0 at the start of every action run. Only the first completion that
-      // sees a result shows a message box, so each run shows at most one error box even if this
-      // handler is called more than once for it.
+      // ErrorCount is reset to 0 at the start of every action run, so each run shows at most one
+      // error box.
       if (e.Result != null && this.ErrorCount==0)
       {
         this.ErrorCount ++;
@@ -197,7 +194,8 @@ namespace SQL2005_Service_Manager
       if (this.currentservice != null  
           && !this.StartingUp  
           && !this.ChangingInstance 
-          && !this.ServiceStatusWorker.IsBusy )
+          && !this.ServiceStatusWorker.IsBusy
+          && !this.ServiceActionWorker.IsBusy )
       {
         // The worker only refreshes SC off the UI thread. The icon and form are repainted in the
         // completion handler, which runs back on the UI thread.
@@ -221,9 +219,9 @@ namespace SQL2005_Service_Manager
       {
         SC.ServiceName = currentservice;
         ServiceControllerStatus s;
-        s = SC.Status;
         try
         {
+          s = SC.Status;
           switch (action)
           {
             case START:
@@ -232,9 +230,10 @@ namespace SQL2005_Service_Manager
             if (s == ServiceControllerStatus.Stopped)
             {
               SC.Start();
-              // WaitForStatus has no timeout here, so it blocks until the state is reached. It
-              // runs on the action worker, which keeps the form responsive while it waits.
-              SC.WaitForStatus(ServiceControllerStatus.Running);
+              // WaitForStatus blocks until the service runs, or throws once starttimeout has passed,
+              // as when the service stops again. It runs on the action worker, which keeps the form
+              // responsive while it waits.
+              SC.WaitForStatus(ServiceControllerStatus.Running, System.TimeSpan.FromSeconds(this.starttimeout));
 
             }
             else if (s == ServiceControllerStatus.Paused)

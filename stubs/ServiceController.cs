@@ -18,6 +18,13 @@ namespace System.ServiceProcess
     Paused = 7
   }
 
+  public class TimeoutException : SystemException
+  {
+    public TimeoutException(string message) : base(message)
+    {
+    }
+  }
+
   public class ServiceController
   {
     private string servicename;
@@ -44,12 +51,15 @@ namespace System.ServiceProcess
 
     public void Start()
     {
-      if (this.Row()[ServiceTable.STARTMODE] == "Disabled")
+      string[] row = this.Row();
+      if (row[ServiceTable.STARTMODE] == "Disabled")
       {
         throw new InvalidOperationException("Cannot start service " + this.servicename + ".",
           new Win32Exception(1058, "The service is disabled: its start mode does not allow it to be started."));
       }
-      this.Change("start", false, ServiceControllerStatus.Running, ServiceControllerStatus.Stopped);
+      // A service that fails in its start is accepted, but stops again at once.
+      bool fails = row.Length > ServiceTable.FAILS && row[ServiceTable.FAILS] == "fails";
+      this.Change("start", false, fails ? ServiceControllerStatus.Stopped : ServiceControllerStatus.Running, ServiceControllerStatus.Stopped);
     }
 
     public void Stop()
@@ -71,6 +81,19 @@ namespace System.ServiceProcess
     {
       while (this.Status != desiredStatus)
       {
+        Thread.Sleep(250);
+      }
+    }
+
+    public void WaitForStatus(ServiceControllerStatus desiredStatus, TimeSpan timeout)
+    {
+      DateTime limit = DateTime.Now + timeout;
+      while (this.Status != desiredStatus)
+      {
+        if (DateTime.Now >= limit)
+        {
+          throw new TimeoutException("Service " + this.servicename + " did not reach the " + desiredStatus + " state in time.");
+        }
         Thread.Sleep(250);
       }
     }

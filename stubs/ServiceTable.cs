@@ -11,6 +11,7 @@ namespace System.ServiceProcess
   /// <summary>
   /// The service table is a text file, one service a line: name, status, start mode in WMI's
   /// words and whether it accepts pause and continue, for example "MSSQLSERVER Running Auto yes".
+  /// A fifth field "fails" marks a service that stops again as soon as it is started.
   /// Every read reads the file and every change is written at once, so other programs see it.
   /// </summary>
   internal static class ServiceTable
@@ -19,6 +20,7 @@ namespace System.ServiceProcess
     internal const int STATUS = 1;
     internal const int STARTMODE = 2;
     internal const int PAUSABLE = 3;
+    internal const int FAILS = 4;
     private static readonly object tablelock = new object();
 
     // SERVICES_FILE names the table, else services.txt beside this assembly.
@@ -32,11 +34,11 @@ namespace System.ServiceProcess
       return name;
     }
 
-    // Lines starting with # and lines without four fields are not services.
+    // Lines starting with # and lines with fewer than four fields are not services.
     private static string[] Fields(string line)
     {
       string[] fields = line.Split((char[])null, StringSplitOptions.RemoveEmptyEntries);
-      if (fields.Length != 4 || fields[NAME].StartsWith("#"))
+      if (fields.Length < 4 || fields[NAME].StartsWith("#"))
       { return null; }
       return fields;
     }

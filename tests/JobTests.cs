@@ -286,12 +286,19 @@ namespace SQL2005_Service_Manager.Tests
       };
       closer.Start();
       this.Tray("serviceStartToolStripMenuItem");
-      closer.Stop();
       Assert.AreEqual(1, boxes.Count);
       StringAssert.StartsWith("SQL2005 Service Manager - 出现错误: Cannot start service SQLAgent$SQLEXPRESS.", boxes[0]);
       StringAssert.Contains(System.Environment.NewLine + "The service is disabled", boxes[0]);
       Assert.AreEqual("Stopped", Row("SQLAgent$SQLEXPRESS")[1]);
       Assert.IsTrue(this.Get<ComboBox>("cmbService").Enabled);
+      Assert.IsTrue(this.Get<Button>("btnStart").Enabled);
+      // A service that stops again as soon as it is started ends the wait with an error too.
+      File.WriteAllText(table, File.ReadAllText(table).Replace("Stopped Disabled no", "Stopped Manual no fails"));
+      this.Set("starttimeout", 1);
+      this.Tray("serviceStartToolStripMenuItem");
+      closer.Stop();
+      Assert.AreEqual(2, boxes.Count);
+      StringAssert.StartsWith("SQL2005 Service Manager - 出现错误: ", boxes[1]);
       Assert.IsTrue(this.Get<Button>("btnStart").Enabled);
     }
 
