@@ -79,18 +79,15 @@ namespace System.ServiceProcess
 
     public void WaitForStatus(ServiceControllerStatus desiredStatus)
     {
-      while (this.Status != desiredStatus)
-      {
-        Thread.Sleep(250);
-      }
+      this.WaitForStatus(desiredStatus, TimeSpan.MaxValue);
     }
 
     public void WaitForStatus(ServiceControllerStatus desiredStatus, TimeSpan timeout)
     {
-      DateTime limit = DateTime.Now + timeout;
+      DateTime begun = DateTime.Now;
       while (this.Status != desiredStatus)
       {
-        if (DateTime.Now >= limit)
+        if (DateTime.Now - begun >= timeout)
         {
           throw new TimeoutException("Service " + this.servicename + " did not reach the " + desiredStatus + " state in time.");
         }
