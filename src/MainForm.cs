@@ -288,11 +288,11 @@ namespace SQL2005_Service_Manager
       // name, resolved on the local machine.
       string path = "Win32_Service.Name='" + servicename + "'";
       ManagementPath p = new ManagementPath(path);
-      ManagementObject ManagementClass = new ManagementObject(p);
+      ManagementObject service = new ManagementObject(p);
       
       try
       {
-        startmode = ManagementClass["StartMode"].ToString();
+        startmode = service["StartMode"].ToString();
         // WMI reports the automatic start mode as "Auto", while ChangeStartMode expects
         // "Automatic". That is why two separate constants exist for the same setting.
         if (startmode == STARTUP_AUTO)
@@ -312,8 +312,8 @@ namespace SQL2005_Service_Manager
       }
       finally
       {
-        ManagementClass.Dispose();
-        ManagementClass = null;
+        service.Dispose();
+        service = null;
       }
     }
 
@@ -323,12 +323,12 @@ namespace SQL2005_Service_Manager
       ServiceStatusTimer.Enabled = false;
       string path = "Win32_Service.Name='" + servicename + "'";
       ManagementPath p = new ManagementPath(path);
-      ManagementObject ManagementClass = new ManagementObject(p);
+      ManagementObject service = new ManagementObject(p);
       try
       {
         object[] mParams = new object[1];
         mParams[0] = startuptype;
-        ManagementClass.InvokeMethod("ChangeStartMode", mParams);
+        service.InvokeMethod("ChangeStartMode", mParams);
       }
       catch (System.Management.ManagementException ex)
       {
@@ -340,8 +340,8 @@ namespace SQL2005_Service_Manager
       }
       finally 
       {
-        ManagementClass.Dispose();
-        ManagementClass = null;
+        service.Dispose();
+        service = null;
         ServiceStatusTimer.Enabled = true;
       }
     }
