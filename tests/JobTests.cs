@@ -110,7 +110,7 @@ namespace SQL2005_Service_Manager.Tests
     }
 
     [Test]
-    public void J01_StartShowsTheDefaultInstanceAndItsSqlServerService()
+    public void StartShowsTheDefaultInstanceAndItsSqlServerService()
     {
       this.Start();
       ComboBox instances = this.Get<ComboBox>("cmbInstance");
@@ -128,7 +128,7 @@ namespace SQL2005_Service_Manager.Tests
     }
 
     [Test]
-    public void J02_OpenFromTheTrayAndCloseBackToIt()
+    public void OpenFromTheTrayAndCloseBackToIt()
     {
       this.Start();
       this.form.Close();
@@ -140,7 +140,7 @@ namespace SQL2005_Service_Manager.Tests
     }
 
     [Test]
-    public void J03_ChooseTheInstanceFromTheTray()
+    public void ChooseTheInstanceFromTheTray()
     {
       this.Start();
       MenuItem instances = this.Get<MenuItem>("CurrentInstancetoolStripMenuItem");
@@ -160,7 +160,7 @@ namespace SQL2005_Service_Manager.Tests
     }
 
     [Test]
-    public void J04_ChooseTheServiceFromTheTrayAndTheCombo()
+    public void ChooseTheServiceFromTheTrayAndTheCombo()
     {
       this.Start("msftesql Stopped Manual no", "MSSQLSERVER Running Auto yes",
         "MSSQL$LONGINSTANCENAME Running Auto no", "MSDTC Running Auto no");
@@ -176,7 +176,7 @@ namespace SQL2005_Service_Manager.Tests
     }
 
     [Test]
-    public void J05_StartAStoppedServiceAndContinueAPausedOne()
+    public void StartAStoppedServiceAndContinueAPausedOne()
     {
       this.Start();
       this.form.Show();
@@ -192,7 +192,7 @@ namespace SQL2005_Service_Manager.Tests
     }
 
     [Test]
-    public void J06_PauseOnlyAServiceThatAcceptsIt()
+    public void PauseOnlyAServiceThatAcceptsIt()
     {
       this.Start();
       this.form.Show();
@@ -208,7 +208,7 @@ namespace SQL2005_Service_Manager.Tests
     }
 
     [Test]
-    public void J07_StopARunningService()
+    public void StopARunningService()
     {
       this.Start();
       this.form.Show();
@@ -219,7 +219,7 @@ namespace SQL2005_Service_Manager.Tests
     }
 
     [Test]
-    public void J08_TheAutoStartBoxWritesTheStartModeOnlyWhenTheUserChangesIt()
+    public void TheAutoStartBoxWritesTheStartModeOnlyWhenTheUserChangesIt()
     {
       this.Start();
       this.form.Show();
@@ -236,7 +236,7 @@ namespace SQL2005_Service_Manager.Tests
     }
 
     [Test]
-    public void J09_RefreshKeepsTheCurrentServiceWhenOneIsAddedAheadOfIt()
+    public void RefreshKeepsTheCurrentServiceWhenOneIsAddedAheadOfIt()
     {
       this.Start("MSSQLSERVER Running Auto yes", "SQLSERVERAGENT Stopped Manual no");
       this.SelectService("SQL Server Agent");
@@ -249,7 +249,7 @@ namespace SQL2005_Service_Manager.Tests
     }
 
     [Test]
-    public void J10_PollingFollowsAChangeMadeOutsideTheProgram()
+    public void PollingFollowsAChangeMadeOutsideTheProgram()
     {
       this.Start();
       this.form.Close();
@@ -261,7 +261,7 @@ namespace SQL2005_Service_Manager.Tests
     }
 
     [Test]
-    public void J11_ARefusedStartShowsOneErrorBoxAndLeavesTheControlsUsable()
+    public void ARefusedStartShowsOneErrorBoxAndLeavesTheControlsUsable()
     {
       this.Start();
       this.form.Show();
@@ -303,7 +303,7 @@ namespace SQL2005_Service_Manager.Tests
     }
 
     [Test]
-    public void J12_ExitEndsTheProgram()
+    public void ExitEndsTheProgram()
     {
       this.Start();
       this.Get<MenuItem>("exitToolStripMenuItem").PerformClick();
@@ -312,7 +312,7 @@ namespace SQL2005_Service_Manager.Tests
     }
 
     [Test]
-    public void J13_AMachineWithoutSqlServerStartsWithItsControlsDisabled()
+    public void AMachineWithoutSqlServerStartsWithItsControlsDisabled()
     {
       this.Start("Spooler Running Auto no", "MSDTC Running Auto no");
       Assert.AreEqual(0, this.Get<ComboBox>("cmbInstance").Items.Count);
